@@ -55,6 +55,8 @@ namespace CSharpSim
 
         static void Main(string[] args)
         {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+
             Robot rob = new Robot();
 
             // ParseArgs runs after this, which is fine because the port is only read at Connect.
