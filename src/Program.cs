@@ -9,7 +9,6 @@ namespace CSharpSim
     class Program
     {
 
-        static bool fullspeed = true;
         static int port = 12312;
         static bool verbose = false;
         static Socket s;
@@ -174,7 +173,7 @@ namespace CSharpSim
         {
             if (Helper.rand.NextDouble() < .5)   //Random
             {
-                if (fullspeed)
+                if (rob.data.speed == 2)
                 {
                     rob.SlowDown();
                 }

@@ -22,7 +22,7 @@ namespace CSharpSim
                 currenttime = Helper.getUnixTime(),
                 running = true,
                 produced = 0,
-                target = Helper.rand.Next(1) > 0 ? Helper.rand.Next(4, 100) : -1,
+                target = Helper.rand.Next(2) > 0 ? Helper.rand.Next(4, 100) : -1,
                 cycletime = Helper.rand.Next(4, 12),
                 station = "",
                 error = false,
@@ -114,7 +114,7 @@ namespace CSharpSim
             // are a new target and input pallet drawn and the output emptied.
             if (data.target == data.produced || data.inputpallet <= 0)
             {
-                data.target = Helper.rand.Next(1) > 0 ? Helper.rand.Next(4, 100) : -1;
+                data.target = Helper.rand.Next(2) > 0 ? Helper.rand.Next(4, 100) : -1;
                 data.inputpallet = Helper.rand.Next(1, 200);
                 data.outputpallet = 0;
             }
