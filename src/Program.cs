@@ -81,10 +81,13 @@ namespace CSharpSim
             {
                 if (!rob.data.running)
                 {
+                    // Sent before the prompt, so the client sees the stop and its event code before
+                    // Reset clears it.
+                    Send(rob);
                     Console.WriteLine("Robot stopped, reset it? (yes/no): ");
                     // This local string hides the socket field inside this block. The s.Close()
                     // after the loop refers to the field.
-                    string s = Console.ReadLine().ToLower();
+                    string s = Console.ReadLine()?.ToLower();
                     // Any answer other than "yes" leaves the loop and ends the simulation.
                     if (s == "yes")
                     {
@@ -141,12 +144,12 @@ namespace CSharpSim
                 switch (current)
                 {
                     case "-p":
-                        // "-p" with no value after it, or a value that is not an integer, ends the
-                        // process with -1.
+                        // "-p" with no value after it, or a value that is not a port number (0 to
+                        // 65535), ends the process with -1.
                         if (args.Length > i + 1)
                         {
-                            int p;
-                            if (int.TryParse(args[i + 1], out p))
+                            ushort p;
+                            if (ushort.TryParse(args[i + 1], out p))
                             {
                                 port = p;
                             }

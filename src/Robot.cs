@@ -41,6 +41,12 @@ namespace CSharpSim
             data.log = "";
             data.eventcode = 0;
 
+            // A robot stopped by a gripper error moves no item.
+            if (!data.running)
+            {
+                return;
+            }
+
             // The empty-pallet check comes before the target check, so an empty pallet is reported
             // first. Either stop returns without counting an item.
             if (data.inputpallet == 0)

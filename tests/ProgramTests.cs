@@ -100,11 +100,14 @@ namespace CSharpSim.Tests
         [Fact]
         public void Start_ends_on_a_bad_port_value_or_no_listener()
         {
-            using (var proc = Start("dotnet", program, "-p", "notanumber"))
+            foreach (var value in new[] { "notanumber", "70000" })
             {
-                Assert.Equal("Invalid arguments", proc.StandardOutput.ReadLine());
-                proc.WaitForExit();
-                Assert.NotEqual(0, proc.ExitCode);
+                using (var proc = Start("dotnet", program, "-p", value))
+                {
+                    Assert.Equal("Invalid arguments", proc.StandardOutput.ReadLine());
+                    proc.WaitForExit();
+                    Assert.NotEqual(0, proc.ExitCode);
+                }
             }
 
             Listen(out string port).Stop();
