@@ -86,7 +86,6 @@ namespace CSharpSim.Tests
             Assert.Equal(3, rob.data.produced);
 
             rob.data.target = 3;
-            rob.data.inputpallet = 10;
             rob.data.outputpallet = 3;
             rob.Update();
             rob.Reset();
