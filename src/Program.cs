@@ -41,8 +41,7 @@ namespace CSharpSim
                 Thread.Sleep(10);
                 if (Console.KeyAvailable)
                 {
-                    ConsoleKeyInfo k = Console.ReadKey(true);
-                    switch (k.Key)
+                    switch (Console.ReadKey(true).Key)
                     {
                         case ConsoleKey.Escape:
                             Environment.Exit(0);
@@ -140,8 +139,7 @@ namespace CSharpSim
             }
             for (var i = 0; i < args.Length; i++)
             {
-                String current = args[i];
-                switch (current)
+                switch (args[i])
                 {
                     case "-p":
                         // "-p" with no value after it, or a value that is not a port number (0 to
