@@ -11,13 +11,13 @@ namespace CSharpSim
 
         static int port = 12312;
         static bool verbose = false;
-        static Socket s;
+        static Socket socket;
 
         static void Send(Robot rob)
         {
             // The stream does not own the socket, so disposing it after each send leaves the
             // connection open for the next cycle.
-            using (var stream = new System.Net.Sockets.NetworkStream(s))
+            using (var stream = new System.Net.Sockets.NetworkStream(socket))
             {
                 // The JSON text is encoded with code page 1255 before it is written. No delimiter
                 // is added, so the client has to split consecutive objects itself.
@@ -58,7 +58,7 @@ namespace CSharpSim
             Robot rob = new Robot();
 
             // ParseArgs runs after this, which is fine because the port is only read at Connect.
-            s = new Socket(SocketType.Stream, ProtocolType.Tcp);
+            socket = new Socket(SocketType.Stream, ProtocolType.Tcp);
 
             ParseArgs(args);
 
@@ -67,7 +67,7 @@ namespace CSharpSim
 
             try
             {
-                s.Connect("127.0.0.1", port);
+                socket.Connect("127.0.0.1", port);
             }
             catch (SocketException ex)
             {
@@ -84,11 +84,9 @@ namespace CSharpSim
                     // Reset clears it.
                     Send(rob);
                     Console.WriteLine("Robot stopped, reset it? (yes/no): ");
-                    // This local string hides the socket field inside this block. The s.Close()
-                    // after the loop refers to the field.
-                    string s = Console.ReadLine()?.ToLower();
+                    string answer = Console.ReadLine()?.ToLower();
                     // Any answer other than "yes" leaves the loop and ends the simulation.
-                    if (s == "yes")
+                    if (answer == "yes")
                     {
                         rob.Reset();
                     }
@@ -124,7 +122,7 @@ namespace CSharpSim
             }
 
             Console.ReadLine();
-            s.Close();
+            socket.Close();
         }
 
         /// <summary>
